@@ -165,6 +165,7 @@ namespace com.bratanix
             this.webBrowser1.Size = new System.Drawing.Size(638, 455);
             this.webBrowser1.Navigating += new System.Windows.Forms.WebBrowserNavigatingEventHandler(this.webBrowser1_Navigating);
             this.webBrowser1.Navigated += new System.Windows.Forms.WebBrowserNavigatedEventHandler(this.webBrowser1_Navigated);
+            this.webBrowser1.DocumentCompleted += new System.Windows.Forms.WebBrowserDocumentCompletedEventHandler(this.webBrowser1_DocumentCompleted);
             // 
             // label1
             // 
@@ -375,7 +376,7 @@ namespace com.bratanix
 			{
 				return;
 			}
-			string queryUrl = e.Url.Query;
+			string queryUrl = e.Url.Query.TrimStart('?');
 			string[] vars = queryUrl.Split(new Char[] {'&'});
 			if (vars == null) return;
 			string SESSID, DEL, TEXTID;
@@ -409,13 +410,13 @@ namespace com.bratanix
 				}
 			}
 			if (!b) return;		// Not a PCL page...
-			// The print URL keeps the current path up to its last slash.
+			// The print URL keeps the page's scheme, host and path up to its last slash.
 			n = e.Url.PathAndQuery.LastIndexOf("/");
 			if (n < 0) return;		// No slash in the current url!
 			// Put the print url into this.printurl and raise printDocThrd() in order
 			// to do the printing: note that Threading is not allowed only in the
 			// navigate event, so mark it as "prPrepared" = false
-			printurl = e.Url.PathAndQuery.Substring(0, n + 1) +
+			printurl = e.Url.GetLeftPart(UriPartial.Authority) + e.Url.PathAndQuery.Substring(0, n + 1) +
 				"/ishop_cePCL.php?SESSIONID=" + SESSID +
 				"&DELTA=" + DEL +
 				"&TEXTID=" + TEXTID;

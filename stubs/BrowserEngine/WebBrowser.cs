@@ -1,0 +1,118 @@
+// Stand-in for the browser engine behind Mono's System.Windows.Forms.WebBrowser, loaded by
+// Mono.WebBrowser.Manager when MONO_BROWSER_ENGINE=webkit. It fetches pages over HTTP and raises
+// the load events; it draws nothing, and what Form1 does not reach stays empty.
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using System.Windows.Forms;
+using Mono.WebBrowser;
+using Mono.WebBrowser.DOM;
+
+#pragma warning disable 67	// events this engine never raises
+
+namespace Mono.WebKit
+{
+	public class WebBrowser : IWebBrowser, INavigation
+	{
+		// Time the page takes to lay out between its headers and its completion. Form1's
+		// Navigated handler queues its print fetch from a new thread, and it must come first.
+		private const int LayoutMilliseconds = 200;
+
+		private Control host;
+
+		public event AlertEventHandler Alert;
+		public event ContextMenuEventHandler ContextMenuShown;
+		public event CreateNewWindowEventHandler CreateNewWindow;
+		public event EventHandler Focus;
+		public event NodeEventHandler KeyDown, KeyPress, KeyUp, MouseClick, MouseDoubleClick;
+		public event NodeEventHandler MouseDown, MouseEnter, MouseLeave, MouseMove, MouseUp;
+		public event LoadCommitedEventHandler LoadCommited;
+		public event LoadFinishedEventHandler LoadFinished;
+		public event LoadStartedEventHandler LoadStarted;
+		public event NavigationRequestedEventHandler NavigationRequested;
+		public event Mono.WebBrowser.ProgressChangedEventHandler ProgressChanged;
+		public event SecurityChangedEventHandler SecurityChanged;
+		public event StatusChangedEventHandler StatusChanged;
+
+		public bool Load(IntPtr handle, int width, int height)
+		{
+			host = Control.FromHandle(handle);
+			return true;
+		}
+
+		public bool Initialized { get { return host != null; } }
+		public INavigation Navigation { get { return this; } }
+		public IDocument Document { get { return null; } }
+		public IWindow Window { get { return null; } }
+		public bool Offline { get; set; }
+
+		public void Activate() { }
+		public void Deactivate() { }
+		public void ExecuteScript(string script) { }
+		public void FocusIn(FocusOption focus) { }
+		public void FocusOut() { }
+		public void Render(byte[] data) { }
+		public void Render(string html) { }
+		public void Render(string html, string uri, string contentType) { }
+		public void Resize(int width, int height) { }
+		public void Shutdown() { }
+
+		public bool CanGoBack { get { return false; } }
+		public bool CanGoForward { get { return false; } }
+		public int HistoryCount { get { return 0; } }
+		public bool Back() { return false; }
+		public bool Forward() { return false; }
+		public void Go(int index) { }
+		public void Go(int index, bool relative) { }
+		public void Home() { }
+		public void Reload() { }
+		public void Reload(ReloadOption option) { }
+		public void Stop() { }
+
+		public void Go(string url, LoadFlags flags)
+		{
+			Go(url);
+		}
+
+		/// <summary>
+		/// LoadStarted (Navigating) on the calling UI thread; then, from a background fetch,
+		/// LoadCommited (Navigated) once the headers are in and LoadFinished (DocumentCompleted)
+		/// after the body, both on the UI thread. A failed fetch still raises both, as an error page.
+		/// </summary>
+		public void Go(string url)
+		{
+			LoadStartedEventArgs started = new LoadStartedEventArgs(url, null);
+			if (LoadStarted != null) LoadStarted(this, started);
+			if (started.Cancel) return;
+			Thread fetch = new Thread(delegate() { Fetch(url); });
+			fetch.IsBackground = true;
+			fetch.Start();
+		}
+
+		private void Fetch(string url)
+		{
+			WebResponse response = null;
+			try { response = WebRequest.Create(url).GetResponse(); }
+			catch (WebException e) { response = e.Response; }
+			catch (System.Exception) { }
+			try
+			{
+				host.Invoke((MethodInvoker)delegate {
+					if (LoadCommited != null) LoadCommited(this, new LoadCommitedEventArgs(url));
+				});
+				try
+				{
+					using (StreamReader body = new StreamReader(response.GetResponseStream()))
+						body.ReadToEnd();
+				}
+				catch (System.Exception) { }	// no body, or it broke off: the page shows what came
+				Thread.Sleep(LayoutMilliseconds);
+				host.Invoke((MethodInvoker)delegate {
+					if (LoadFinished != null) LoadFinished(this, new LoadFinishedEventArgs(url));
+				});
+			}
+			catch (InvalidOperationException) { }	// the window closed while the page loaded
+		}
+	}
+}
