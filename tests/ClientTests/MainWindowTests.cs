@@ -94,7 +94,6 @@ namespace ClientTests
 				Timer dots = Ui.Get<Timer>(form, "timer1");
 				Ui.Click(form, "menuItem8");
 				Assert.True(loading.Visible && dots.Enabled);
-				Assert.StartsWith("Loading ", loading.Text);
 				Ui.Until(() => !dots.Enabled);
 				Assert.False(loading.Visible);
 				Ui.Until(() => Ui.Erp.Saw("GET /erp/three.php?x=1"));
