@@ -9,9 +9,17 @@ using Xunit;
 
 namespace ClientTests
 {
+	[Collection("erp")]
 	public class FormSendTests
 	{
-		private static readonly string Root = Ui.Erp.Root;
+		private readonly ErpStandIn erp;
+		private readonly string Root;
+
+		public FormSendTests(ErpStandIn erp)
+		{
+			this.erp = erp;
+			Root = erp.Root;
+		}
 
 		private static NameValueCollection Vars(params string[] pairs)
 		{

@@ -8,9 +8,17 @@ using Xunit;
 
 namespace ClientTests
 {
+	[Collection("erp")]
 	public class MainWindowTests
 	{
-		private static readonly string Root = Ui.Erp.Root;
+		private readonly ErpStandIn erp;
+		private readonly string Root;
+
+		public MainWindowTests(ErpStandIn erp)
+		{
+			this.erp = erp;
+			Root = erp.Root;
+		}
 
 		[Fact]
 		public void StartShowsWindowWithSettings()
@@ -23,7 +31,7 @@ namespace ClientTests
 				Assert.Equal(new[] { "File", "Edit", "Navigate #3", "Help" },
 					form.Menu.MenuItems.Cast<MenuItem>().Select(m => m.Text));
 				Assert.Equal(new[] { Root + "one.php", Root + "two.php", Root + "three.php", Root + "four.php" }, Master.mainUrl);
-				Ui.Until(() => Ui.Erp.Saw("GET /erp/three.php"));
+				Ui.Until(() => erp.Saw("GET /erp/three.php"));
 			}
 		}
 
@@ -96,7 +104,7 @@ namespace ClientTests
 				Assert.True(loading.Visible && dots.Enabled);
 				Ui.Until(() => !dots.Enabled);
 				Assert.False(loading.Visible);
-				Ui.Until(() => Ui.Erp.Saw("GET /erp/three.php?x=1"));
+				Ui.Until(() => erp.Saw("GET /erp/three.php?x=1"));
 				Assert.Contains("URLNO=2", File.ReadAllLines(Ui.IniFile));
 
 				Ui.Click(form, "menuItem11");
@@ -117,7 +125,7 @@ namespace ClientTests
 				Assert.False(File.Exists(HTMLpr.OutputFile));
 				Ui.Click(form, "menuItem7");
 				Ui.Until(() => File.Exists(HTMLpr.OutputFile));
-				Assert.True(Ui.Erp.Saw("GET /erp//ishop_cePCL.php?SESSIONID=s1&DELTA=2&TEXTID=7"));
+				Assert.True(erp.Saw("GET /erp//ishop_cePCL.php?SESSIONID=s1&DELTA=2&TEXTID=7"));
 				string printed = File.ReadAllText(HTMLpr.OutputFile);
 				Assert.Contains("Document 7", printed);
 				Assert.Contains("Session s1, delta 2", printed);

@@ -14,6 +14,9 @@ using Xunit;
 
 namespace ClientTests
 {
+	[CollectionDefinition("erp")]
+	public class ErpCollection : ICollectionFixture<ErpStandIn> { }
+
 	/// <summary>
 	/// The ERP stand-in, run as its own process on a free loopback port; Log holds its request lines.
 	/// </summary>
@@ -23,7 +26,9 @@ namespace ClientTests
 		public readonly List<string> Log = new List<string>();
 		private readonly Process process;
 
-		public ErpStandIn(string codepage)
+		public ErpStandIn() : this("") { }
+
+		internal ErpStandIn(string codepage)
 		{
 			Root = "http://127.0.0.1:" + Ui.FreePort() + "/erp/";
 			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ErpServer.exe");
@@ -33,7 +38,6 @@ namespace ClientTests
 			process = Process.Start(start);
 			process.OutputDataReceived += delegate(object s, DataReceivedEventArgs e) { lock (Log) Log.Add(e.Data); };
 			process.BeginOutputReadLine();
-			AppDomain.CurrentDomain.ProcessExit += delegate { Dispose(); };
 			Ui.Until(() => Saw("listening"));
 		}
 
@@ -51,15 +55,12 @@ namespace ClientTests
 	public static class Ui
 	{
 		public const string IniFile = "Pocket_ERP_web.ini.txt";
-		public static readonly ErpStandIn Erp;
-
 		static Ui()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "client-tests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
 			Directory.SetCurrentDirectory(folder);
 			Environment.SetEnvironmentVariable("MONO_BROWSER_ENGINE", "webkit");
-			Erp = new ErpStandIn("");
 		}
 
 		public static int FreePort()
