@@ -10,16 +10,9 @@ using Xunit;
 namespace ClientTests
 {
 	[Collection("erp")]
-	public class FormSendTests
+	public class FormSendTests : ErpTests
 	{
-		private readonly ErpStandIn erp;
-		private readonly string Root;
-
-		public FormSendTests(ErpStandIn erp)
-		{
-			this.erp = erp;
-			Root = erp.Root;
-		}
+		public FormSendTests(ErpStandIn erp) : base(erp) { }
 
 		private static NameValueCollection Vars(params string[] pairs)
 		{

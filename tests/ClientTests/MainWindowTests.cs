@@ -9,16 +9,9 @@ using Xunit;
 namespace ClientTests
 {
 	[Collection("erp")]
-	public class MainWindowTests
+	public class MainWindowTests : ErpTests
 	{
-		private readonly ErpStandIn erp;
-		private readonly string Root;
-
-		public MainWindowTests(ErpStandIn erp)
-		{
-			this.erp = erp;
-			Root = erp.Root;
-		}
+		public MainWindowTests(ErpStandIn erp) : base(erp) { }
 
 		[Fact]
 		public void StartShowsWindowWithSettings()

@@ -18,6 +18,21 @@ namespace ClientTests
 	public class ErpCollection : ICollectionFixture<ErpStandIn> { }
 
 	/// <summary>
+	/// Tests that share the ERP stand-in; Root is the address of its pages.
+	/// </summary>
+	public abstract class ErpTests
+	{
+		protected readonly ErpStandIn erp;
+		protected readonly string Root;
+
+		protected ErpTests(ErpStandIn erp)
+		{
+			this.erp = erp;
+			Root = erp.Root;
+		}
+	}
+
+	/// <summary>
 	/// The ERP stand-in, run as its own process on a free loopback port; Log holds its request lines.
 	/// </summary>
 	public sealed class ErpStandIn : IDisposable
@@ -30,9 +45,10 @@ namespace ClientTests
 
 		internal ErpStandIn(string codepage)
 		{
-			Root = "http://127.0.0.1:" + Ui.FreePort() + "/erp/";
+			int port = Ui.FreePort();
+			Root = "http://127.0.0.1:" + port + "/erp/";
 			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ErpServer.exe");
-			ProcessStartInfo start = new ProcessStartInfo("mono", exe + " " + new Uri(Root).Port + " " + codepage);
+			ProcessStartInfo start = new ProcessStartInfo("mono", exe + " " + port + " " + codepage);
 			start.UseShellExecute = false;
 			start.RedirectStandardOutput = true;
 			process = Process.Start(start);
@@ -55,6 +71,7 @@ namespace ClientTests
 	public static class Ui
 	{
 		public const string IniFile = "Pocket_ERP_web.ini.txt";
+
 		static Ui()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "client-tests-" + Guid.NewGuid().ToString("N"));
