@@ -101,12 +101,15 @@ namespace Mono.WebKit
 				host.Invoke((MethodInvoker)delegate {
 					if (LoadCommited != null) LoadCommited(this, new LoadCommitedEventArgs(url));
 				});
-				try
+				if (response != null)
 				{
-					using (StreamReader body = new StreamReader(response.GetResponseStream()))
-						body.ReadToEnd();
+					try
+					{
+						using (StreamReader body = new StreamReader(response.GetResponseStream()))
+							body.ReadToEnd();
+					}
+					catch (System.Exception) { }	// the body broke off: the page shows what came
 				}
-				catch (System.Exception) { }	// no body, or it broke off: the page shows what came
 				Thread.Sleep(LayoutMilliseconds);
 				host.Invoke((MethodInvoker)delegate {
 					if (LoadFinished != null) LoadFinished(this, new LoadFinishedEventArgs(url));
