@@ -352,13 +352,16 @@ namespace com.bratanix
 
 		/// <summary>
 		/// Runs on the UI thread through Invoke, so the download blocks the UI until it ends.
-		/// prPrepared is set only after webstr holds the page.
+		/// prPrepared is set only after webstr holds the page. When the page has already completed
+		/// (the timer is off), it is printed here, as DocumentCompleted would have done.
 		/// </summary>
 		public void printDocEv(object sender, System.EventArgs e)
 		{
 			fs1 = new iFormSend(printurl,null);
 			webstr = fs1.ExecuteStr();
 			prPrepared = true;
+			if (!timer1.Enabled)
+				printDoc();
 		}
 
 		public void printDocThrd()

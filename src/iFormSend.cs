@@ -293,6 +293,7 @@ namespace com.bratanix
 				catch (Exception e)
 				{
 					message = e.Message;
+					foreach (FileStream vsx in streamList) vsx.Close();
 					return false;
 				}
 				streamList.Add(fsx);
@@ -319,8 +320,21 @@ namespace com.bratanix
 			webrq.ContentLength = totalLength;	// Thats it: compulsory to send total length, in order
 												// to avoid unnecessary memory allocation in the case
 												// of large MIME data...
-			// Write contents into HttpWebRequest!
-			Stream dopt = webrq.GetRequestStream();
+			// Write contents into HttpWebRequest! A failure returns false with message set, as in
+			// post_vars_only, and closes the files and the request.
+			Stream dopt;
+			try
+			{
+				dopt = webrq.GetRequestStream();
+			}
+			catch (Exception e1)
+			{
+				message = "Connection failed: " + e1.Message;
+				foreach (FileStream vsx in streamList) vsx.Close();
+				return false;
+			}
+			try
+			{
 			dopt.Write(bt1, 0, bt1.Length);
 			// Now write into a stream, from a file (transfer is in 4k blocks, to avoid
 			// any "out of memory" in the case of large files to be sent...
@@ -352,6 +366,14 @@ namespace com.bratanix
 			// Write a trailer coz RFCxxxx requires it!
 			dopt.Write(bt3, 0, bt3.Length);
 			dopt.Close();	// Now all done with the request data...
+			}
+			catch (Exception e2)
+			{
+				message = "Could not send data: " + e2.Message;
+				foreach (FileStream vsx in streamList) vsx.Close();
+				webrq.Abort();
+				return false;
+			}
 
 			return true;
 		}
@@ -494,6 +516,7 @@ namespace com.bratanix
 			catch (Exception e1)
 			{
 				message = e1.Message;
+				recvPost.Close();
 				return null;
 			}
 		}

@@ -15,9 +15,10 @@ namespace Mono.WebKit
 {
 	public class WebBrowser : IWebBrowser, INavigation
 	{
-		// Time the page takes to lay out between its headers and its completion. Form1's
-		// Navigated handler queues its print fetch from a new thread, and it must come first.
-		private const int LayoutMilliseconds = 200;
+		// Time the page takes to lay out between Navigated and DocumentCompleted; a test may set
+		// it. With none, both come in one dispatch, so before the print fetch that Form1's
+		// Navigated handler queues from a new thread.
+		public static int LayoutMilliseconds = 0;
 
 		private Control host;
 
@@ -76,9 +77,9 @@ namespace Mono.WebKit
 		}
 
 		/// <summary>
-		/// LoadStarted (Navigating) on the calling UI thread; then, from a background fetch,
-		/// LoadCommited (Navigated) once the headers are in and LoadFinished (DocumentCompleted)
-		/// after the body, both on the UI thread. A failed fetch still raises both, as an error page.
+		/// LoadStarted (Navigating) on the calling UI thread; then, once a background fetch has the
+		/// page, LoadCommited (Navigated) and, after the layout time, LoadFinished (DocumentCompleted),
+		/// both on the UI thread. A failed fetch still raises both, as an error page.
 		/// </summary>
 		public void Go(string url)
 		{
@@ -96,26 +97,32 @@ namespace Mono.WebKit
 			try { response = WebRequest.Create(url).GetResponse(); }
 			catch (WebException e) { response = e.Response; }
 			catch (System.Exception) { }
+			if (response != null)
+			{
+				try
+				{
+					using (StreamReader body = new StreamReader(response.GetResponseStream()))
+						body.ReadToEnd();
+				}
+				catch (System.Exception) { }	// the body broke off: the page shows what came
+			}
+			int layout = LayoutMilliseconds;
 			try
 			{
 				host.Invoke((MethodInvoker)delegate {
 					if (LoadCommited != null) LoadCommited(this, new LoadCommitedEventArgs(url));
+					if (layout == 0) Finish(url);
 				});
-				if (response != null)
-				{
-					try
-					{
-						using (StreamReader body = new StreamReader(response.GetResponseStream()))
-							body.ReadToEnd();
-					}
-					catch (System.Exception) { }	// the body broke off: the page shows what came
-				}
-				Thread.Sleep(LayoutMilliseconds);
-				host.Invoke((MethodInvoker)delegate {
-					if (LoadFinished != null) LoadFinished(this, new LoadFinishedEventArgs(url));
-				});
+				if (layout == 0) return;
+				Thread.Sleep(layout);
+				host.Invoke((MethodInvoker)delegate { Finish(url); });
 			}
 			catch (InvalidOperationException) { }	// the window closed while the page loaded
+		}
+
+		private void Finish(string url)
+		{
+			if (LoadFinished != null) LoadFinished(this, new LoadFinishedEventArgs(url));
 		}
 	}
 }

@@ -82,6 +82,13 @@ namespace ClientTests
 			Assert.Null(refused.Execute());
 			Assert.StartsWith("Connection failed: ", refused.message);
 
+			string file = Path.GetTempFileName();
+			iFormSend upload = new iFormSend("http://127.0.0.1:" + Ui.FreePort() + "/up.php", Vars("a", "1"));
+			upload.AddFile("doc", file);
+			Assert.Null(upload.Execute());
+			Assert.StartsWith("Connection failed: ", upload.message);
+			File.Delete(file);
+
 			iFormSend unknown = new iFormSend(Root + "x.php", Vars("a", "1"));
 			unknown.Codepage = 99999;
 			Assert.Null(unknown.ExecuteStr());

@@ -107,9 +107,13 @@ namespace ClientTests
 			}
 		}
 
-		[Fact]
-		public void PclPagePrintsServerDocument()
+		// With no layout time the page completes before the print fetch has run; with some, after.
+		[Theory]
+		[InlineData(0)]
+		[InlineData(200)]
+		public void PclPagePrintsServerDocument(int layoutMilliseconds)
 		{
+			Mono.WebKit.WebBrowser.LayoutMilliseconds = layoutMilliseconds;
 			Ui.Settings("MAINURL1=" + Root + "list.php?TEXTID=9&PCL=false",
 				"MAINURL2=" + Root + "list.php?SESSIONID=s1&DELTA=2&TEXTID=7&PCL=true", "URLNO=0");
 			File.Delete(HTMLpr.OutputFile);
@@ -123,6 +127,7 @@ namespace ClientTests
 				Assert.Contains("Document 7", printed);
 				Assert.Contains("Session s1, delta 2", printed);
 			}
+			Mono.WebKit.WebBrowser.LayoutMilliseconds = 0;
 		}
 	}
 }
