@@ -387,32 +387,29 @@ namespace com.bratanix
 			int n, k;
 			string stmp;
 			k = vars.Length;
-			bool b = false;	// PCL page found?
+			bool pclPage = false;
 			for (n=0; n<k; n++)
 			{
 				// stmp keeps the prefix so its length marks where the value starts, e.g. "DELTA=5"
 				// gives "5". Parameters that are absent stay empty strings.
 				if (vars[n].StartsWith(stmp = "SESSIONID="))
 				{
-					int m = stmp.Length;
-					SESSID = vars[n].Substring(m);
+					SESSID = vars[n].Substring(stmp.Length);
 				}
 				else if (vars[n].StartsWith(stmp = "DELTA="))
 				{
-					int m = stmp.Length;
-					DEL = vars[n].Substring(m);
+					DEL = vars[n].Substring(stmp.Length);
 				}
 				else if (vars[n].StartsWith(stmp = "TEXTID="))
 				{
-					int m = stmp.Length;
-					TEXTID = vars[n].Substring(m);
+					TEXTID = vars[n].Substring(stmp.Length);
 				}
 				else if (vars[n] == "PCL=true")
 				{
-					b = true;
+					pclPage = true;
 				}
 			}
-			if (!b) return;		// Not a PCL page...
+			if (!pclPage) return;		// Not a PCL page...
 			// The print URL keeps the page's scheme, host and path up to its last slash.
 			n = e.Url.PathAndQuery.LastIndexOf("/");
 			if (n < 0) return;		// No slash in the current url!
