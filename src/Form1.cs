@@ -310,11 +310,11 @@ namespace com.bratanix
 		{
 			// The keyboard is forced on while the dialog is open so URLs can be typed. Afterwards
 			// the previous menu state is restored, but the panel is hidden either way.
-			bool baux = menuAllowKbd.Checked;		// forms does not work with
+			bool kbdChecked = menuAllowKbd.Checked;		// forms does not work with
 			menuAllowKbd.Checked = true;			// the SIP appearing!
 			Form2 f2 = new Form2();
 			f2.ShowDialog();
-			menuAllowKbd.Checked = baux;
+			menuAllowKbd.Checked = kbdChecked;
 			ip.Enabled = false;
 		}
 

@@ -110,14 +110,14 @@ namespace com.bratanix
 			ArrayList byteList = new ArrayList();
 			Encoding enc2 = Encoding.Unicode;
 			byte[] bt1, bt2,bt3, bt4;
-			string vvv = null;
+			string keyPart = null;
 			foreach (string kky in vars.Keys)
 			{
-				if (vvv == null)
-					vvv = kky + "=";
+				if (keyPart == null)
+					keyPart = kky + "=";
 				else
-					vvv = "&" + kky + "=";
-				bt1 = enc2.GetBytes(vvv);
+					keyPart = "&" + kky + "=";
+				bt1 = enc2.GetBytes(keyPart);
 				bt2 = Encoding.Convert(enc2, enc1, bt1);
 				byteList.AddRange(bt2);
 				// A key added more than once returns its values joined by commas, and each comma
